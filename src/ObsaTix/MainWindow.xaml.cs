@@ -67,6 +67,8 @@ namespace ObsaTix
                         Application.Current.Shutdown();
 
                     }
+                    else
+                        this.NavigationService.Navigate(new Uri("Page_Login.xaml", UriKind.Relative));
                 }
                else
                    this.NavigationService.Navigate(new Uri("Page_Login.xaml", UriKind.Relative));
