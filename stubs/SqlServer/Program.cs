@@ -121,9 +121,16 @@ namespace SqlServerStandIn
             } while (offset < reply.Length);
         }
 
-        static byte[] LoginAck()
+        /// <summary>The bytes that write puts down.</summary>
+        static byte[] Build(Action<BinaryWriter> write)
         {
-            var w = new BinaryWriter(new MemoryStream());
+            var stream = new MemoryStream();
+            write(new BinaryWriter(stream));
+            return stream.ToArray();
+        }
+
+        static byte[] LoginAck() => Build(w =>
+        {
             Token(w, 0xE3, b => { b.Write((byte)7); b.Write((byte)Collation.Length); b.Write(Collation); b.Write((byte)0); });
             Token(w, 0xE3, b => { b.Write((byte)4); BVarChar(b, PacketSize.ToString()); BVarChar(b, PacketSize.ToString()); });
             Token(w, 0xAD, b =>
@@ -134,8 +141,7 @@ namespace SqlServerStandIn
                 b.Write(new byte[] { 15, 0, 0, 0 });
             });
             Done(w, 0, 0);
-            return ((MemoryStream)w.BaseStream).ToArray();
-        }
+        });
 
         /// <summary>An RPC call of sp_executesql: the statement, its declarations, then the named parameters.</summary>
         static byte[] ExecuteSql(SqliteConnection db, byte[] m)
@@ -153,10 +159,10 @@ namespace SqlServerStandIn
                     int length = BitConverter.ToUInt16(m, p + 7);
                     p += 9;
                     if (length != 0xFFFF)
+                    {
                         value = Encoding.Unicode.GetString(m, p, length);
-                    else
-                        length = 0;
-                    p += length;
+                        p += length;
+                    }
                 }
                 else if (type == 0x26) // INTN: max length, length, value
                 {
@@ -175,27 +181,28 @@ namespace SqlServerStandIn
 
         static byte[] Execute(SqliteConnection db, string sql, List<SqliteParameter> parameters)
         {
-            var w = new BinaryWriter(new MemoryStream());
             try
             {
-                using var cmd = db.CreateCommand();
-                // SQL Server evaluates ODBC escapes; SQLite takes the function itself.
-                cmd.CommandText = Regex.Replace(sql, @"\{\s*fn\s+(CONCAT\s*\(.*?\))\s*\}", "$1", RegexOptions.IgnoreCase);
-                cmd.Parameters.AddRange(parameters);
-                using var reader = cmd.ExecuteReader();
-                do
+                return Build(w =>
                 {
-                    if (reader.FieldCount > 0)
-                        Rows(w, reader);
-                } while (reader.NextResult());
-                int count = reader.RecordsAffected;
-                Done(w, count >= 0 ? 0x10 : 0, Math.Max(count, 0));
+                    using var cmd = db.CreateCommand();
+                    // SQL Server evaluates ODBC escapes; SQLite takes the function itself.
+                    cmd.CommandText = Regex.Replace(sql, @"\{\s*fn\s+(CONCAT\s*\(.*?\))\s*\}", "$1", RegexOptions.IgnoreCase);
+                    cmd.Parameters.AddRange(parameters);
+                    using var reader = cmd.ExecuteReader();
+                    do
+                    {
+                        if (reader.FieldCount > 0)
+                            Rows(w, reader);
+                    } while (reader.NextResult());
+                    int count = reader.RecordsAffected;
+                    Done(w, count >= 0 ? 0x10 : 0, Math.Max(count, 0));
+                });
             }
             catch (Exception e)
             {
                 return Error(e.Message);
             }
-            return ((MemoryStream)w.BaseStream).ToArray();
         }
 
         /// <summary>COLMETADATA, ROW and DONE tokens; a column is text if any value is, else real, else whole.</summary>
@@ -263,9 +270,8 @@ namespace SqlServerStandIn
             Done(w, 0x01, 0); // more results follow
         }
 
-        static byte[] Error(string message)
+        static byte[] Error(string message) => Build(w =>
         {
-            var w = new BinaryWriter(new MemoryStream());
             Token(w, 0xAA, b =>
             {
                 b.Write(50000);          // number
@@ -278,8 +284,7 @@ namespace SqlServerStandIn
                 b.Write(1);              // line
             });
             Done(w, 0x02, 0);
-            return ((MemoryStream)w.BaseStream).ToArray();
-        }
+        });
 
         static void Done(BinaryWriter w, int status, long count)
         {
@@ -292,11 +297,10 @@ namespace SqlServerStandIn
         /// <summary>A token with its length before its body.</summary>
         static void Token(BinaryWriter w, byte token, Action<BinaryWriter> body)
         {
-            var b = new BinaryWriter(new MemoryStream());
-            body(b);
+            byte[] bytes = Build(body);
             w.Write(token);
-            w.Write((ushort)b.BaseStream.Length);
-            w.Write(((MemoryStream)b.BaseStream).ToArray());
+            w.Write((ushort)bytes.Length);
+            w.Write(bytes);
         }
 
         static void BVarChar(BinaryWriter w, string text)
