@@ -16,9 +16,9 @@ namespace ObsaTix.Tests
         [Fact]
         public void ValidatePassRules()
         {
-            string hash = PasswordUtil.GetHash("clave123");
-            while (!hash.Contains("+"))
-                hash = PasswordUtil.GetHash("clave123");
+            // A fixed salt whose hash holds '+' inside, where Trim doesn't reach.
+            string hash = PasswordUtil.GetHash("clave123", new byte[] { 2, 2, 3, 4 });
+            Assert.Contains("+", hash.Trim('+'));
             Assert.True(PasswordUtil.ValidatePass("clave123", hash.Replace("+", " ")));
             Assert.False(PasswordUtil.ValidatePass("clave123", "c2hvcnQ="));
         }
