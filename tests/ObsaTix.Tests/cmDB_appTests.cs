@@ -10,8 +10,16 @@ namespace ObsaTix.Tests
     public class cmDB_appTests
     {
         static readonly string Database = Path.Combine(AppContext.BaseDirectory, "Database");
-        static readonly string ConnStr = "Data Source=127.0.0.1," + TdsServer.Start(0, Path.GetTempFileName(),
+        static readonly string ConnStr = "Data Source=127.0.0.1," + TdsServer.Start(0, NewDatabaseFile(),
             Path.Combine(Database, "schema.sql"), Path.Combine(Database, "seed.sql")) + ";User ID=obsatix;Password=obsatix";
+
+        /// <summary>A new database file in the output folder, so that no run leaves one in the temp folder.</summary>
+        static string NewDatabaseFile()
+        {
+            string file = Path.Combine(AppContext.BaseDirectory, "ObsaTix.Tests.db");
+            File.Delete(file);
+            return file;
+        }
 
         [Fact]
         public void InsertsReadsBackAndCountsUsers()
