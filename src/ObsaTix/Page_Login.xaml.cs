@@ -183,7 +183,7 @@ namespace ObsaTix
                 filenameLoadSC = System.Configuration.ConfigurationManager.AppSettings["LocalPathSC"];
                 System.Reflection.Assembly assemblySC = System.Reflection.Assembly.LoadFile(filenameLoadSC + "SpecialConn.dll");
                 Type typelSC = assemblySC.GetType("PKI_onPages.Page_LoginSC");
-                pageLogin = (Page)Activator.CreateInstance(typelSC);
+                pageLogin = typelSC == null ? null : (Page)Activator.CreateInstance(typelSC);
 
                 if (pageLogin != null)
                 {
@@ -208,7 +208,20 @@ namespace ObsaTix
             Cant_Param = 1;
             Str_Param[0] = "@rsSiteName";
             Obj_Param[0] = SQLconnStr;
-            dsDB = cmd.dba_DataSet_Param(connStr_root, strDB, Cant_Param, Str_Param, Obj_Param);
+            try
+            {
+                dsDB = cmd.dba_DataSet_Param(connStr_root, strDB, Cant_Param, Str_Param, Obj_Param);
+            }
+            catch (System.Exception ex0) //Maneja la excepción en tiempo de ejecución
+            {
+                MessageBox.Show("ERROR. Problemas para conectarse a la Base de Datos. "+ex0.Message, "CYNOVO PKI. CONECTANDO A BASE DE DATOS"); //Muestra el mensaje de error
+                return;
+            }
+            if (cmd.Cant == 0)
+            {
+                lbLoginError.Content="El puntero connStr.Text apunta a una Base de Datos inexistente. Comuníquese con soporte técnico de Soluciones Ejemplo";
+                return;
+            }
             acpConnStr = dsDB.Tables[0].Rows[0]["rsSQLconnStr"].ToString();
             acpSiteURL = dsDB.Tables[0].Rows[0]["rsSiteURL"].ToString();
             acpSiteNSC = dsDB.Tables[0].Rows[0]["rsSiteNSC"].ToString();
