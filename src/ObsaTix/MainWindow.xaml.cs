@@ -24,7 +24,7 @@ namespace ObsaTix
             if (!EnterFile.Exists)
             {
                 MessageBox.Show("No se puede determinar donde está instalada la aplicación");
-                
+                Application.Current.Shutdown();
             }
             else
             {
@@ -43,7 +43,7 @@ namespace ObsaTix
                 filenameLoadSC = System.Configuration.ConfigurationManager.AppSettings["LocalPathSC"];
                 System.Reflection.Assembly assemblySC = System.Reflection.Assembly.LoadFile(filenameLoadSC + "SpecialConn.dll");
                 Type typelSC = assemblySC.GetType("RS_onPages.Page_LoginSC");
-                pageLogin = (Page)Activator.CreateInstance(typelSC);
+                pageLogin = typelSC == null ? null : (Page)Activator.CreateInstance(typelSC);
 
                 if (pageLogin != null)
                 {
