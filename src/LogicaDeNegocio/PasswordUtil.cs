@@ -31,6 +31,7 @@ namespace LogicaDeNegocio
                 // Fill the salt with cryptographically strong byte values.
                 var rng = new RNGCryptoServiceProvider();
                 rng.GetNonZeroBytes(saltBytes);
+                rng.Dispose();
             }
 
             // Convert plain text into a byte array.
@@ -59,6 +60,7 @@ namespace LogicaDeNegocio
 
             // Compute hash value of our plain text with appended salt.
             var hashBytes = hash.ComputeHash(plainTextWithSaltBytes);
+            hash.Dispose();
 
             // Create array which will hold hash and original salt bytes.
             var hashWithSaltBytes = new byte[hashBytes.Length +
