@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Security.Cryptography;
-using System.Runtime.CompilerServices;
 
 namespace LogicaDeNegocio
 {
