@@ -42,8 +42,8 @@ namespace ObsaTix
                 String filenameLoadSC;
                 filenameLoadSC = System.Configuration.ConfigurationManager.AppSettings["LocalPathSC"];
                 System.Reflection.Assembly assemblySC = System.Reflection.Assembly.LoadFile(filenameLoadSC + "SpecialConn.dll");
-                Type typelSC = assemblySC.GetType("RS_onPages.Page_LoginSC");
-                pageLogin = typelSC == null ? null : (Page)Activator.CreateInstance(typelSC);
+                Type typeSC = assemblySC.GetType("RS_onPages.Page_LoginSC");
+                pageLogin = typeSC == null ? null : (Page)Activator.CreateInstance(typeSC);
 
                 if (pageLogin != null)
                 {

@@ -182,8 +182,8 @@ namespace ObsaTix
                 String filenameLoadSC;
                 filenameLoadSC = System.Configuration.ConfigurationManager.AppSettings["LocalPathSC"];
                 System.Reflection.Assembly assemblySC = System.Reflection.Assembly.LoadFile(filenameLoadSC + "SpecialConn.dll");
-                Type typelSC = assemblySC.GetType("PKI_onPages.Page_LoginSC");
-                pageLogin = typelSC == null ? null : (Page)Activator.CreateInstance(typelSC);
+                Type typeSC = assemblySC.GetType("PKI_onPages.Page_LoginSC");
+                pageLogin = typeSC == null ? null : (Page)Activator.CreateInstance(typeSC);
 
                 if (pageLogin != null)
                 {
