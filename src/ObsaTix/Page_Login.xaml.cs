@@ -239,8 +239,7 @@ namespace ObsaTix
                 object objPropiedad;
                 objPropiedad = Activator.CreateInstance(tipo);
 
-                string connStrExternal = (string)tipo.GetProperty("connStr").GetValue(objPropiedad, null);
-                acpConnStr = connStrExternal;
+                acpConnStr = (string)tipo.GetProperty("connStr").GetValue(objPropiedad, null);
             } 
 
                 strDB = "SELECT idUser, Password, { fn CONCAT(Apellido, Nombre) } AS UserName, idEmpresa, idSucursal, Estado FROM secUsuarios WHERE idUser = @idUser"; 
